@@ -62,8 +62,10 @@ namespace AppServerBridge
 		{
 			g_valueA = valueA;
 			g_valueB = valueB;
-			// Replaces the channel without closing the old one, and the server session starts
-			// over, so a login is needed before further calls.
+			// Aborts the old channel, whose session may already be lost, and the server session
+			// starts over, so a login is needed before further calls.
+			if (this.com != null)
+				((IClientChannel)this.com).Abort();
 			this.com = new ServiceWrapper<AppServerBridge.ServiceReference.IAppServerWcf>(valueA, valueB).Channel;
 		}
 
@@ -559,7 +561,7 @@ namespace AppServerBridge
     #region IDisposable Members
     /// <summary>
     /// A faulted channel must be aborted, since Close on it throws. A healthy channel is closed
-    /// normally so the server session ends.
+    /// normally so the server session ends, and aborted if the close fails.
     /// </summary>
     public void Dispose()
 		{
@@ -568,7 +570,18 @@ namespace AppServerBridge
 				if (((IClientChannel)com).State == CommunicationState.Faulted)
 					((IClientChannel)com).Abort();
 				else
-					((IClientChannel)com).Close();
+					try
+					{
+						((IClientChannel)com).Close();
+					}
+					catch (CommunicationException)
+					{
+						((IClientChannel)com).Abort();
+					}
+					catch (TimeoutException)
+					{
+						((IClientChannel)com).Abort();
+					}
 			}
 		}
 		#endregion
