@@ -35,8 +35,8 @@ namespace AppServerBridge
 		/// Kept from Set_Appserver so InicializaServer can rebuild the channel with the same
 		/// values.
 		/// </summary>
-		private string g_valueA;
-		private string g_valueB;
+		private string g_host;
+		private string g_port;
 
 		public AppServerComWrapper()
 		{
@@ -49,7 +49,7 @@ namespace AppServerBridge
 		/// </summary>
 		private void InicializaServer()
 		{
-			Set_Appserver(g_valueA, g_valueB);
+			Set_Appserver(g_host, g_port);
 			// ProgramLogin catches communication and timeout failures itself and returns 0, so a
 			// login that cannot reach the server does not throw here, and the retry that follows
 			// fails on its own.
@@ -58,15 +58,15 @@ namespace AppServerBridge
 		}
 
 		#region IAppServer Members
-		public void Set_Appserver(string valueA, string valueB)
+		public void Set_Appserver(string host, string port)
 		{
-			g_valueA = valueA;
-			g_valueB = valueB;
+			g_host = host;
+			g_port = port;
 			// Aborts the old channel, whose session may already be lost, and the server session
 			// starts over, so a login is needed before further calls.
 			if (this.com != null)
 				((IClientChannel)this.com).Abort();
-			this.com = new ServiceWrapper<AppServerBridge.ServiceReference.IAppServerWcf>(valueA, valueB).Channel;
+			this.com = new ServiceWrapper<AppServerBridge.ServiceReference.IAppServerWcf>(host, port).Channel;
 		}
 
 		private void OnChannelFaulted(Object sender, EventArgs e)

@@ -6,17 +6,16 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
 	/// <summary>
-	/// Opens a session channel to the application server at net.tcp://{valueA}:{valueB}/, valueA
-	/// being the server's host name and valueB its port.
+	/// Opens a session channel to the application server at net.tcp://{host}:{port}/.
 	/// </summary>
 	public class ServiceWrapper<T>
 	{
 		public T Channel;
 
-		public ServiceWrapper(string valueA, string valueB)
+		public ServiceWrapper(string host, string port)
 		{
 			ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-				new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/"));
+				new EndpointAddress("net.tcp://" + host + ":" + port + "/"));
 			KnownTypesOperationBehavior.Apply(factory.Endpoint.Contract);
 			Channel = factory.CreateChannel();
 		}
