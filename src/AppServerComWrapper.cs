@@ -17,7 +17,7 @@ namespace AppServerBridge
 		/// Session channel; null until Set_Appserver runs, so any forwarding call made before it
 		/// fails and is reported as a COMException.
 		/// </summary>
-		private AppServerBridge.ServiceReference.IAppServerWcf com;
+		private ServiceReference.IAppServerWcf com;
 		/// <summary>
 		/// Reported to the COM client when a call fails on communication or timeout and is not
 		/// retried.
@@ -66,7 +66,7 @@ namespace AppServerBridge
 			// starts over, so a login is needed before further calls.
 			if (this.com != null)
 				((IClientChannel)this.com).Abort();
-			this.com = new ServiceWrapper<AppServerBridge.ServiceReference.IAppServerWcf>(host, port).Channel;
+			this.com = new ServiceWrapper<ServiceReference.IAppServerWcf>(host, port).Channel;
 		}
 
 		private void OnChannelFaulted(Object sender, EventArgs e)
@@ -127,7 +127,7 @@ namespace AppServerBridge
 			// takes object[]. For example, a DBNull becomes { "" } and 5 becomes { 5 }.
 			if (Params is DBNull)
 				Params = "";
-			if (Params is object[] && !(Params is DBNull))
+			if (Params is object[])
 				ParamsArray = (object[])Params;
 			else
 			{
@@ -316,9 +316,8 @@ namespace AppServerBridge
 			try
 			{
 				g_data_in = p_data_in;
-				object[] p_data_in2 = (object[])p_data_in;
 				object[] p_data_out2;
-				int result = com.ProgramLogin(p_data_in2, out p_data_out2, out p_txtError);
+				int result = com.ProgramLogin((object[])p_data_in, out p_data_out2, out p_txtError);
 				p_data_out = p_data_out2;
 				return result;
 			}
@@ -440,8 +439,7 @@ namespace AppServerBridge
 			try
 			{
         object[] pRutaOUT;
-        object[] pArrPrograma1 = (object[])pArrPrograma;
-        com.BuscarPathProgramaArreglo(pArrPrograma1, pStParams, pStTipUsua, pStCodUsua, out pRutaOUT);
+        com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pRutaOUT);
         pDataOUT = pRutaOUT;
       }
       catch (FaultException ex)
@@ -466,9 +464,7 @@ namespace AppServerBridge
     {
       try
       {
-        object[] pDataIN1 = (object[])pDataIN;
-        int result = com.GenerarRMT(pDataIN1);
-        return result;
+        return com.GenerarRMT((object[])pDataIN);
       }
       catch (FaultException ex)
       {
@@ -492,8 +488,7 @@ namespace AppServerBridge
     {
       try
       {
-        object[] pDataIN1 = (object[])pDataIN;
-        com.AsignaEmpresa(pDataIN1);
+        com.AsignaEmpresa((object[])pDataIN);
       }
       catch (FaultException ex)
       {
@@ -515,18 +510,11 @@ namespace AppServerBridge
 
     public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
     {
-      int result;
-      object[] pDataIN1;
-      object[] pDataOUT2;
-      int result2;
-      object[] pDataIN2;
-      object[] pDataOUT3;
-      int result3;
+      object[] DataOUT;
       try
       {
-        pDataIN1 = (object[])pDataIN;
-        result = com.EjecutarSQL(pDataIN1, out pDataOUT2, out pStError);
-        pDataOUT = pDataOUT2;
+        int result = com.EjecutarSQL((object[])pDataIN, out DataOUT, out pStError);
+        pDataOUT = DataOUT;
         return result;
       }
       catch (FaultException ex)
@@ -535,21 +523,17 @@ namespace AppServerBridge
       }
       catch (CommunicationException)
       {
-        // The cast is repeated because the variable from the try block cannot be relied on in the
-        // handler.
         InicializaServer();
-        pDataIN1 = (object[])pDataIN;
-        result2 = com.EjecutarSQL(pDataIN1, out pDataOUT2, out pStError);
-        pDataOUT = pDataOUT2;
-        return result2;
+        int result = com.EjecutarSQL((object[])pDataIN, out DataOUT, out pStError);
+        pDataOUT = DataOUT;
+        return result;
       }
       catch (TimeoutException)
       {
         InicializaServer();
-        pDataIN2 = (object[])pDataIN;
-        result3 = com.EjecutarSQL(pDataIN2, out pDataOUT3, out pStError);
-        pDataOUT = pDataOUT3;
-        return result3;
+        int result = com.EjecutarSQL((object[])pDataIN, out DataOUT, out pStError);
+        pDataOUT = DataOUT;
+        return result;
       }
       catch (Exception ex)
       {
